@@ -1,0 +1,14 @@
+using PC.Framework.Core.Log;
+
+namespace PC.Server.Main;
+using PC.Framework.Core.Log;
+
+class FrameworkExceptionLog:LogBase
+{
+    protected override string LoggerDir => "FrameworkExceptionLog";
+}
+
+class FrameworkMainLog: LogBase
+{
+    protected override string LoggerDir => "FrameworkMainLog";
+}
