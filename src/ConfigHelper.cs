@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Extensions.Configuration;
 
 namespace PC.Server.Main;
@@ -11,7 +12,7 @@ class ConfigHelper
     public static IConfiguration GetPluginsConfiguration()
     {
         var builder = new ConfigurationBuilder()
-            .SetBasePath(AppContext.BaseDirectory + "\\Config\\Framework\\")
+            .SetBasePath(Path.Combine(AppContext.BaseDirectory, "Config", "Framework"))
             .AddJsonFile("PluginsSetting.json", optional: true, reloadOnChange: true);
 
         var configuration = builder.Build();
