@@ -21,7 +21,7 @@ public static class AssemblyHelper
 
     public static List<T> GetInstances<T>(IEnumerable<Assembly> assemblies) => assemblies
         .SelectMany(x => x.GetTypes())
-        .Where(x => typeof(T).IsAssignableFrom(x) && !x.IsAbstract && !x.IsInterface)
+        .Where(x => typeof(T).IsAssignableFrom(x) && !x.IsAbstract)
         .Select(x => (T)Activator.CreateInstance(x))
         .ToList();
 }
