@@ -14,8 +14,8 @@ class PlugHelper
     public static IEnumerable<IPlug> LoadPlug()
     {
         // 获取插件
-        var plugs = AssemblyHelper.GetAssemblies<IPlug>(ConfigHelper.GetPluginsSetting()
-            .Plugins.Where(x => x.Enable).OrderBy(x => x.BootSequence));
+        var plugs = AssemblyHelper.GetAssemblies<IPlug>((ConfigHelper.GetPluginsSetting()?.Plugins ?? [])
+            .Where(x => x.Enable).OrderBy(x => x.BootSequence));
 
         var mainLog = Singleton<FrameworkMainLog>.Instance;
         mainLog.Info($"当前插件个数:{plugs.Count},插件名称:{string.Join('、', plugs.Select(x => x.PlugInfo.Name))}");

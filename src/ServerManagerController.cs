@@ -29,6 +29,7 @@ public class ServerManagerController : ServerControllerBase
     private readonly ISignalRClient _signalRClient;
 
     private SignalRMessage? _signalRMessage;
+    private MessageType _replyType;
 
     public ServerManagerController(IHostApplicationLifetime applicationLifetime, IServiceProvider provider,
         IHubContext<MessageHub> hubContext, ISignalRClient signalRClient)
@@ -45,6 +46,7 @@ public class ServerManagerController : ServerControllerBase
     public async Task<IActionResult> ListMonitors()
     {
         _signalRMessage = null;
+        _replyType = MessageType.GetScreens;
         await _hubContext.Clients.All.SendAsync("ReceiveMessage",
             new SignalRMessage((int)MessageType.GetScreens));
 
@@ -73,6 +75,7 @@ public class ServerManagerController : ServerControllerBase
     public async Task<IActionResult> SetMonitor(string deviceName)
     {
         _signalRMessage = null;
+        _replyType = MessageType.SetDefaultScreen;
         await _hubContext.Clients.All.SendAsync("ReceiveMessage",
             new SignalRMessage((int)MessageType.SetDefaultScreen, deviceName));
 
@@ -225,7 +228,10 @@ public class ServerManagerController : ServerControllerBase
 
     void ClientHostedService_MessageChanged(SignalRMessage obj)
     {
-        _signalRMessage = obj;
+        if ((MessageType)obj.Type == _replyType)
+        {
+            _signalRMessage = obj;
+        }
     }
 
     protected override void Dispose(bool disposing)

@@ -62,6 +62,8 @@ public sealed class DesktopPeer : IAsyncDisposable
         return await _received.Reader.ReadAsync(cancellation.Token);
     }
 
+    public Task SendAsync(SignalRMessage message) => _connection.SendAsync("SendMessage", message);
+
     public ValueTask DisposeAsync() => _connection.DisposeAsync();
 }
 

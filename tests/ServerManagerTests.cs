@@ -139,9 +139,13 @@ public class ServerManagerTests(WebApplicationFactory<Program> factory)
     public async Task ListMonitorsAnswersTheDesktopClientsMonitors()
     {
         await using var peer = await DesktopPeer.ConnectAsync(factory);
-        peer.Answers[MessageType.GetScreens] = new((int)MessageType.GetScreens, """[{"DeviceName":"DISPLAY1"}]""");
+        var request = Get("listMonitors");
+        await peer.NextAsync();
+        // 其后到来的别种应答不顶替它
+        await peer.SendAsync(new((int)MessageType.GetScreens, """[{"DeviceName":"DISPLAY1"}]"""));
+        await peer.SendAsync(new((int)MessageType.GetUploadListResult, "[]"));
 
-        var (status, body) = await Get("listMonitors");
+        var (status, body) = await request;
 
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal("DISPLAY1", body["data"][0]["DeviceName"]);
