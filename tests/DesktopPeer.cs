@@ -44,7 +44,7 @@ public sealed class DesktopPeer : IAsyncDisposable
             _received.Writer.TryWrite(x);
             if (Answers.TryGetValue((MessageType)x.Type, out var answer))
             {
-                _ = _connection.SendAsync("SendMessage", answer);
+                _ = SendAsync(answer);
             }
         });
     }
