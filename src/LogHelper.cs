@@ -1,7 +1,6 @@
 using PC.Framework.Core.Log;
 
 namespace PC.Server.Main;
-using PC.Framework.Core.Log;
 
 class FrameworkExceptionLog:LogBase
 {
