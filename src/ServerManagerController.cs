@@ -92,7 +92,7 @@ public class ServerManagerController : ServerControllerBase
         }
 
         JObject jObject = JsonConvert.DeserializeObject<JObject>(_signalRMessage.Message);
-        var model = jObject["Value"] as JToken;
+        var model = jObject["Value"];
         return new JsonResult(model);
     }
 
