@@ -29,7 +29,7 @@ public class ScreenRecorderController : ServerControllerBase
         _provider = provider;
         _hubContext = hubContext;
         _signalRClient = signalRClient;
-        _signalRClient.MessageChanged += ClientHostedService_MessageChanged;
+        _signalRClient.MessageChanged += SignalRClient_MessageChanged;
     }
 
     /// <summary>
@@ -230,7 +230,7 @@ public class ScreenRecorderController : ServerControllerBase
         return Result.Ok(new { data = result });
     }
 
-    void ClientHostedService_MessageChanged(SignalRMessage obj)
+    void SignalRClient_MessageChanged(SignalRMessage obj)
     {
         switch ((MessageType)obj.Type)
         {
@@ -248,7 +248,7 @@ public class ScreenRecorderController : ServerControllerBase
 
     protected override void Dispose(bool disposing)
     {
-        _signalRClient.MessageChanged -= ClientHostedService_MessageChanged;
+        _signalRClient.MessageChanged -= SignalRClient_MessageChanged;
         base.Dispose(disposing);
     }
 }

@@ -38,7 +38,7 @@ public class ServerManagerController : ServerControllerBase
         _provider = provider;
         _hubContext = hubContext;
         _signalRClient = signalRClient;
-        _signalRClient.MessageChanged += ClientHostedService_MessageChanged;
+        _signalRClient.MessageChanged += SignalRClient_MessageChanged;
     }
 
     [HttpGet]
@@ -226,7 +226,7 @@ public class ServerManagerController : ServerControllerBase
         }
     }
 
-    void ClientHostedService_MessageChanged(SignalRMessage obj)
+    void SignalRClient_MessageChanged(SignalRMessage obj)
     {
         if ((MessageType)obj.Type == _replyType)
         {
@@ -236,7 +236,7 @@ public class ServerManagerController : ServerControllerBase
 
     protected override void Dispose(bool disposing)
     {
-        _signalRClient.MessageChanged -= ClientHostedService_MessageChanged;
+        _signalRClient.MessageChanged -= SignalRClient_MessageChanged;
         base.Dispose(disposing);
     }
 }
